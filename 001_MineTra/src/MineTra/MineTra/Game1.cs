@@ -1537,6 +1537,15 @@ namespace MineTra
 
         #region Highscores
 
+        void Highscores_Init()
+        {
+            for (int i = 0; i < Highscore.Score.Length; i++)
+            {
+                Highscore.Display[i] = Highscore.Score[i].Score1.ToString();
+                Highscore.Scale[i] = MathHelper.Min(.75f, 400 / Font.MeasureString(Highscore.Score[i].Name).X);
+            }
+        }
+
         void Highscores_Nav()
         {
             Control = GamePad.GetState((PlayerIndex)Primary_Pad);

@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.GamerServices;
 
 using System.Xml.Serialization;
 
-namespace Life_According_to_Prineza
+namespace MineTra
 {
     class highscore
     {

@@ -1,0 +1,12 @@
+namespace MineTra
+{
+    enum state
+    {
+        Load,
+        Splash,
+        Title,
+        SDG,
+        Highscores,
+        Play
+    }
+}

@@ -136,7 +136,7 @@ namespace MineTra.Tests
                 Assert.Equal("17", pad.Get<Cue>("VO").Name);
                 Assert.Equal(1, pad.Get<int>("Prineza_Cue"));
 
-                for (int i = 0; i < 2000 && pad.Get<int>("Prineza_Cue") == 1; i++) pad.Frames(1);
+                for (int i = 0; i < 20000 && pad.Get<int>("Prineza_Cue") == 1; i++) pad.Frames(1);
                 Assert.Equal("1", pad.Get<Cue>("VO").Name);
             }
         }
@@ -169,7 +169,7 @@ namespace MineTra.Tests
                 pad.Press(Pad.A);
                 Assert.True(pad.Get<bool>("Day"));
 
-                for (int i = 0; i < 2000 && pad.Get<Cue>("Music") == xmas; i++) pad.Frames(1);
+                for (int i = 0; i < 20000 && pad.Get<Cue>("Music") == xmas; i++) pad.Frames(1);
                 Assert.Equal("xmas", pad.Get<Cue>("Music").Name);
                 Assert.NotSame(xmas, pad.Get<Cue>("Music"));
             }

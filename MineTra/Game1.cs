@@ -473,7 +473,7 @@ namespace MineTra
 
             FadeScreen();
 
-            if (Fade > 0) spriteBatch.Draw(image_box, new Rectangle(0, 0, 1280, 720), new Color(0, 0, 0) * MathHelper.Lerp(0, 1, (float)Fade / (float)Fade_Speed));
+            if (Fade > 0) spriteBatch.Draw(image_box, new Rectangle(0, 0, 1280, 720), Color.Black * MathHelper.Lerp(0, 1, (float)Fade / Fade_Speed));
 
             #endregion
 
@@ -966,7 +966,7 @@ namespace MineTra
 
         #endregion
 
-        #region SDG SCompilation
+        #region SDG Compilation
 
         void SDG_Init()
         {
@@ -1133,7 +1133,7 @@ namespace MineTra
             int y = 300;
             int height = 154;
 
-            spriteBatch.Draw(image_sdg_back, Vector2.Zero, new Color(255, 255, 255, 255));
+            spriteBatch.Draw(image_sdg_back, Vector2.Zero, Color.White);
 
             spriteBatch.Draw(image_sdg_coin, new Vector2(640, 467), null, Color.White, MathHelper.ToRadians(Coin), new Vector2(image_sdg_coin.Width / 2, image_sdg_coin.Height / 2), 1, SpriteEffects.None, 0);
             spriteBatch.Draw(image_sdg_logo, new Vector2(640, 467), null, Color.White, 0, new Vector2(image_sdg_logo.Width / 2, image_sdg_logo.Height / 2), 1, SpriteEffects.None, 0);
@@ -1803,7 +1803,7 @@ namespace MineTra
                 {
                     try
                     {
-                        Error.Result = Guide.BeginShowMessageBox((PlayerIndex)Error.Player, Error.Title, Error.Text, Error.Buttons, 0, MessageBoxIcon.Alert, null, null);
+                        Error.Result = Guide.BeginShowMessageBox(Error.Player, Error.Title, Error.Text, Error.Buttons, 0, MessageBoxIcon.Alert, null, null);
 
                         Error.Requested = false;
                     }
@@ -1919,7 +1919,7 @@ namespace MineTra
                     if (!Storage_Container.FileExists(path))
                     {
                         // If not, create a file of data that can be saved.
-                        Stream file = Storage_Container.CreateFile(path);
+                        Storage_Container.CreateFile(path);
 
                         Create_Set();
 

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace MineTra.Tests
 {
-    // The rules the jobs rest on that no job test reaches at its edges.
+    // The rules play rests on that no play test reaches at its edges.
     public class RuleTests
     {
         [Fact]

@@ -7,8 +7,8 @@ using Xunit;
 
 namespace MineTra.Tests
 {
-    // One test a job of JOBS.md, numbered as there.
-    public class JobTests
+    // What a player can do, from the start, one test each.
+    public class PlayTests
     {
         static void To_Play(Pad pad, int item)
         {
@@ -19,7 +19,7 @@ namespace MineTra.Tests
         }
 
         [Fact]
-        public void Job01_Start_loads_all_content_and_fades_to_the_splash()
+        public void Start_loads_all_content_and_fades_to_the_splash()
         {
             using (Pad pad = new Pad())
             {
@@ -38,7 +38,7 @@ namespace MineTra.Tests
         }
 
         [Fact]
-        public void Job02_Splash_spins_the_coin_and_goes_to_the_title_after_120_frames()
+        public void Splash_spins_the_coin_and_goes_to_the_title_after_120_frames()
         {
             using (Pad pad = new Pad())
             {
@@ -56,7 +56,7 @@ namespace MineTra.Tests
         }
 
         [Fact]
-        public void Job03_Start_on_the_second_pad_makes_it_primary_and_Back_at_press_start_exits()
+        public void Start_on_the_second_pad_makes_it_primary_and_Back_at_press_start_exits()
         {
             using (Pad pad = new Pad(2))
             {
@@ -72,7 +72,7 @@ namespace MineTra.Tests
         }
 
         [Fact]
-        public void Job04_Menu_moves_and_wraps_over_five_items_and_Back_returns_to_press_start()
+        public void Menu_moves_and_wraps_over_five_items_and_Back_returns_to_press_start()
         {
             using (Pad pad = new Pad())
             {
@@ -91,7 +91,7 @@ namespace MineTra.Tests
         }
 
         [Fact]
-        public void Job05_Music_item_toggles_the_Music_category_and_its_label()
+        public void Music_item_toggles_the_Music_category_and_its_label()
         {
             using (Pad pad = new Pad())
             {
@@ -111,7 +111,7 @@ namespace MineTra.Tests
         }
 
         [Fact]
-        public void Job06_Prineza_drifts_clouds_and_plays_the_voice_cues_in_turn()
+        public void Prineza_drifts_clouds_and_plays_the_voice_cues_in_turn()
         {
             using (Pad pad = new Pad())
             {
@@ -142,7 +142,7 @@ namespace MineTra.Tests
         }
 
         [Fact]
-        public void Job07_Winter_themes_slide_and_wrap_and_A_turns_day_to_night()
+        public void Winter_themes_slide_and_wrap_and_A_turns_day_to_night()
         {
             using (Pad pad = new Pad())
             {
@@ -176,7 +176,7 @@ namespace MineTra.Tests
         }
 
         [Fact]
-        public void Job08_Bright_Pixel_Studio_slides_wraps_zooms_and_leaves()
+        public void Bright_Pixel_Studio_slides_wraps_zooms_and_leaves()
         {
             using (Pad pad = new Pad())
             {
@@ -217,7 +217,7 @@ namespace MineTra.Tests
         }
 
         [Fact]
-        public void Job09_Unlock_Full_Game_with_nobody_signed_in_explains_and_closes()
+        public void Unlock_Full_Game_with_nobody_signed_in_explains_and_closes()
         {
             using (Pad pad = new Pad())
             {
@@ -244,7 +244,7 @@ namespace MineTra.Tests
         }
 
         [Fact]
-        public void Job10_Start_pauses_and_Start_or_B_resumes()
+        public void Start_pauses_and_Start_or_B_resumes()
         {
             using (Pad pad = new Pad())
             {
@@ -269,7 +269,7 @@ namespace MineTra.Tests
         }
 
         [Fact]
-        public void Job11_Back_asks_to_quit_B_leaves_and_a_lost_pad_is_told()
+        public void Back_asks_to_quit_B_leaves_and_a_lost_pad_is_told()
         {
             using (Pad pad = new Pad())
             {
@@ -309,7 +309,7 @@ namespace MineTra.Tests
         }
 
         [Fact]
-        public void Job12_Trial_picture_fades_in_and_buying_drops_Unlock_from_the_menu()
+        public void Trial_picture_fades_in_and_buying_drops_Unlock_from_the_menu()
         {
             using (Pad pad = new Pad())
             {
